@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Brironix.ERPAnalyser.Probe.Scripts._10.x.BPMsScript;
+using static Brironix.ERPAnalyser.Probe.Scripts._10.x.BPMsScript;
 
 namespace Brironix.ERPAnalyser.Probe
 {

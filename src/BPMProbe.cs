@@ -196,7 +196,7 @@ namespace Brironix.ERPAnalyser.Probe
                 // Only forms referenced by at least one prompt action are reported. A form used by
                 // several actions gets one UsedOn entry per action.
                 reportAnalysis.Custom.BPMDataForms.AddRange(bpmObj?.IPForm?
-                                                            .Where(form => formLink.Any(link => link.Item3.Equals(form.FormId, StringComparison.InvariantCultureIgnoreCase)))?
+                                                            .Where(form => formLink.Any(link => link.Item3?.Equals(form.FormId, StringComparison.InvariantCultureIgnoreCase) == true))?
                                                             .Select(form => new BPMDataForm
                 {
                     FormID = form.FormId,
@@ -209,7 +209,7 @@ namespace Brironix.ERPAnalyser.Probe
                         ControlLabel = ctrl.ControlLabel,
                         Mandatory = ctrl.Mandatory
                     }).ToList(),
-                    UsedOn = formLink.Where(link => link.Item3.Equals(form.FormId, StringComparison.InvariantCultureIgnoreCase)).Select(link => new BPMDataFormUsed
+                    UsedOn = formLink.Where(link => link.Item3?.Equals(form.FormId, StringComparison.InvariantCultureIgnoreCase) == true).Select(link => new BPMDataFormUsed
                     {
                         BpActionGroupNum = link.Item1,
                         Label = bpmObj?.BpDirective?.Where(directive => directive.BpActionGroupNum == link.Item1)?.Select(directive => $"{directive.Name} on {directive.BpMethodCode} ({directive.BpmType})")?

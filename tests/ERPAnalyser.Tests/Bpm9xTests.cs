@@ -75,6 +75,7 @@ namespace Brironix.ERPAnalyser.Tests
             Directive(3, "Query", "dq", "BAQ.Run");
             Action(3, 1, "InfoPromptActionType", new XElement("InfoPromptConfig_x002B_formID", "f1"));
             Directive(4, "BAQ_MassUpdate", "dq", "BAQ.Update");
+            Action(4, 1, "InfoPromptActionType", new XElement("Message", "No form"));
             _export.Add(new XElement("t-IPForm", new XElement("FormId", "F1"), new XElement("FormTitle", "Title")),
                 new XElement("t-IPForm", new XElement("FormId", "Unused")),
                 new XElement("t-IPFormCtrl", new XElement("FormId", "F1"), new XElement("ControlLabel", "Reason"),

@@ -237,12 +237,12 @@ namespace Brironix.ERPAnalyser.Probe
         /// </summary>
         private XDocument GetSoapMessage(string data)
         {
-            var binary = new XmlDocument();
+            var envelope = new XmlDocument();
             // This must be set before LoadXml to take effect for that load.
-            binary.XmlResolver = null;
-            binary.LoadXml(data);
+            envelope.XmlResolver = null;
+            envelope.LoadXml(data);
 
-            return XDocument.Load(new StringReader(binary.SelectSingleNode("Root/Body").InnerText));
+            return XDocument.Load(new StringReader(envelope.SelectSingleNode("Root/Body").InnerText));
         }
 
         private void ParseBpmXmlAndAdd(BPMSource source, BPMDirective directive, int bpActionGroupNum, int bpActionNum, string data)
@@ -280,12 +280,12 @@ namespace Brironix.ERPAnalyser.Probe
          
                try
                 {
-                    string delim;
+                    string fullPath;
                     // The file is looked up on the environment ProPath. When it is not found,
                     // progFile stays null, LinesOfCode is left unchanged and nothing is saved.
-                    if (Brironix.ERPAnalyser.ProgressFileInfo.ProgressFile.GetFirstProgressFileFromProPath(Settings.Current.CurrentEnvironment.ProPath, fileName, out delim))
+                    if (Brironix.ERPAnalyser.ProgressFileInfo.ProgressFile.GetFirstProgressFileFromProPath(Settings.Current.CurrentEnvironment.ProPath, fileName, out fullPath))
                     {
-                        progFile = new Brironix.ERPAnalyser.ProgressFileInfo.ProgressFile(delim, Settings.Current.CurrentEnvironment.ProPath);
+                        progFile = new Brironix.ERPAnalyser.ProgressFileInfo.ProgressFile(fullPath, Settings.Current.CurrentEnvironment.ProPath);
 
                         directive.LinesOfCode = progFile.LinesOfCode;
 

@@ -77,13 +77,13 @@ namespace Brironix.ERPAnalyser.Probe.Scripts._10.x
 
                     // Matching on LocalName finds CustomCodeAction elements at any depth and under
                     // any XML namespace.
-                    foreach (XElement getInfo in xml.Descendants().Where(getInfo => getInfo.Name.LocalName == "CustomCodeAction"))
+                    foreach (XElement customCodeAction in xml.Descendants().Where(element => element.Name.LocalName == "CustomCodeAction"))
                     {//only looking to get custom code action
                         var sourceFile = new SourceFileDetails();
 
                         // An action without a Code attribute makes Value throw on a null
                         // reference.
-                        string source = getInfo.Attribute("Code").Value;
+                        string source = customCodeAction.Attribute("Code").Value;
                         sourceFile.Source = source;
                         // Only Environment.NewLine separates lines and blank lines are dropped, so
                         // "a\r\n\r\nb" counts 2 on Windows, while text using bare "\n" counts as

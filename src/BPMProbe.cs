@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using System.Linq;
 using System.Collections.Generic;
 using Brironix.ERPAnalyser.Core;
+using Brironix.ERPAnalyser.ProgressFileInfo;
 using Brironix.ERPAnalyser.Schema;
 
 namespace Brironix.ERPAnalyser.Probe
@@ -275,17 +276,16 @@ namespace Brironix.ERPAnalyser.Probe
                 var targetProcedureName = procedure.Substring(last + 1);
 
                 // Normalise external procedure files to the local file system
-              Brironix.ERPAnalyser.ProgressFileInfo.ProgressFile progFile = null;
+                ProgressFile progFile = null;
 
-         
-               try
+                try
                 {
                     string fullPath;
                     // The file is looked up on the environment ProPath. When it is not found,
                     // progFile stays null, LinesOfCode is left unchanged and nothing is saved.
-                    if (Brironix.ERPAnalyser.ProgressFileInfo.ProgressFile.GetFirstProgressFileFromProPath(Settings.Current.CurrentEnvironment.ProPath, fileName, out fullPath))
+                    if (ProgressFile.GetFirstProgressFileFromProPath(Settings.Current.CurrentEnvironment.ProPath, fileName, out fullPath))
                     {
-                        progFile = new Brironix.ERPAnalyser.ProgressFileInfo.ProgressFile(fullPath, Settings.Current.CurrentEnvironment.ProPath);
+                        progFile = new ProgressFile(fullPath, Settings.Current.CurrentEnvironment.ProPath);
 
                         directive.LinesOfCode = progFile.LinesOfCode;
 

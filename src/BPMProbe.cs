@@ -226,9 +226,7 @@ namespace Brironix.ERPAnalyser.Probe
 
             // The first matching element is taken. A payload without one gives a null form ID, and
             // such a link matches no form.
-            var formIdElement = soap.Descendants("InfoPromptConfig_x002B_formID");
-
-            return formIdElement?.FirstOrDefault()?.Value;
+            return soap.Descendants("InfoPromptConfig_x002B_formID").FirstOrDefault()?.Value;
         }
 
         /// <summary>
@@ -252,8 +250,7 @@ namespace Brironix.ERPAnalyser.Probe
 
             var input = GetSoapMessage(data);
 
-            var isForwardElements = input.Descendants("IsForward");
-            var isForward = isForwardElements?.FirstOrDefault()?.Value;
+            var isForward = input.Descendants("IsForward").FirstOrDefault()?.Value;
             bool forward;
             var file = new BPMFileAsset();
             // If IsForward is missing or not a boolean, forward stays false, so the action is
@@ -263,8 +260,7 @@ namespace Brironix.ERPAnalyser.Probe
                 Logger.LogWarning($"Unable to parse BPM Action Data for directive {directive.Name} on {directive.BusinessObject}.{directive.MethodCode} ({directive.Type})");
             }
 
-            var procedureElements = input.Descendants("Procedure");
-            var procedure = procedureElements?.FirstOrDefault()?.Value;
+            var procedure = input.Descendants("Procedure").FirstOrDefault()?.Value;
             // A forward action refers to an external procedure as "file/procedure". The split is
             // made at the later of the last '/' or '\'. For example, "ud/bpm/proc.p/RunIt" gives
             // file "ud/bpm/proc.p" and target "RunIt".
@@ -347,8 +343,6 @@ namespace Brironix.ERPAnalyser.Probe
                 file.SetLocalFilePath(localFilePath, CloudFolderCategoryType.SourceCodeExtracted);
             }
 
-            // This result is not used after this point.
-            localFilePath = localFilePath.Replace('/', '\\');
             directive.SourceFiles.Add(file);
         }
 

@@ -136,7 +136,7 @@ namespace Brironix.ERPAnalyser.Probe.Scripts._10.x
             {
                 // A null DirectiveType fails the int check and reaches here, where the cast yields
                 // null, which then falls to the default case of the switch.
-                return ((string)directive.DirectiveType);
+                return (string)directive.DirectiveType;
             }
         }
 

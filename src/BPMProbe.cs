@@ -182,7 +182,8 @@ namespace Brironix.ERPAnalyser.Probe
                 }
 
                 // Each tuple holds (action group, action number, form ID) for one info-prompt
-                // action. The form ID is read from that action's reassembled payload.
+                // action. The form ID is read from that action's reassembled payload; an action
+                // whose payload names no form is left out.
                 var formLink = bpmObj?.BpAction?
                                .Where(action => action.TypeName.Equals("InfoPromptActionType", StringComparison.InvariantCultureIgnoreCase))?
                                .Select(action =>
@@ -192,12 +193,13 @@ namespace Brironix.ERPAnalyser.Probe
                                            GetBPMFormIDFromBpActionData(string.Join("",
                                                    bpmObj?.BpActionData?.Where(data => data.BpActionGroupNum == action.BpActionGroupNum && data.BpActionNum == action.BpActionNum)?.OrderBy(data => data.BpActionDataNum)?
                                                    .Select(data => data.Data)))))?
+                               .Where(link => link.Item3 != null)
                                .ToArray();
 
                 // Only forms referenced by at least one prompt action are reported. A form used by
                 // several actions gets one UsedOn entry per action.
                 reportAnalysis.Custom.BPMDataForms.AddRange(bpmObj?.IPForm?
-                                                            .Where(form => formLink.Any(link => link.Item3?.Equals(form.FormId, StringComparison.InvariantCultureIgnoreCase) == true))?
+                                                            .Where(form => formLink.Any(link => link.Item3.Equals(form.FormId, StringComparison.InvariantCultureIgnoreCase)))?
                                                             .Select(form => new BPMDataForm
                 {
                     FormID = form.FormId,
@@ -210,7 +212,7 @@ namespace Brironix.ERPAnalyser.Probe
                         ControlLabel = ctrl.ControlLabel,
                         Mandatory = ctrl.Mandatory
                     }).ToList(),
-                    UsedOn = formLink.Where(link => link.Item3?.Equals(form.FormId, StringComparison.InvariantCultureIgnoreCase) == true).Select(link => new BPMDataFormUsed
+                    UsedOn = formLink.Where(link => link.Item3.Equals(form.FormId, StringComparison.InvariantCultureIgnoreCase)).Select(link => new BPMDataFormUsed
                     {
                         BpActionGroupNum = link.Item1,
                         Label = bpmObj?.BpDirective?.Where(directive => directive.BpActionGroupNum == link.Item1)?.Select(directive => $"{directive.Name} on {directive.BpMethodCode} ({directive.BpmType})")?
@@ -224,8 +226,7 @@ namespace Brironix.ERPAnalyser.Probe
         {
             var soap = GetSoapMessage(data);
 
-            // The first matching element is taken. A payload without one gives a null form ID, and
-            // such a link matches no form.
+            // The first matching element is taken. A payload without one gives a null form ID.
             return soap.Descendants("InfoPromptConfig_x002B_formID").FirstOrDefault()?.Value;
         }
 
